@@ -27,11 +27,7 @@ namespace UnityEngine
         public static void Register(string scene, Action build) => scenes[scene] = build;
         internal static void LoadNext(string scene) => pending = scenes[scene];
 
-        public static void Load(string scene)
-        {
-            foreach (var o in all.ToList()) Kill(o);
-            scenes[scene]();
-        }
+        public static void Load(string scene) => Build(scenes[scene]);
 
         public static IEnumerable<T> Objects<T>() => all.SelectMany(o => o.components).OfType<T>();
 
@@ -50,7 +46,7 @@ namespace UnityEngine
                 if (i.target) i.method.Invoke(i.target, null);
             }
             foreach (var d in destroys.Where(d => d.due <= time).ToList()) { destroys.Remove(d); Kill(d.target); }
-            if (pending != null) { var build = pending; pending = null; foreach (var o in all.ToList()) Kill(o); build(); }
+            if (pending != null) { var build = pending; pending = null; Build(build); }
         }
 
         // The real-time loop: about 60 frames a second, keys read from the terminal without echo.
@@ -73,8 +69,16 @@ namespace UnityEngine
             }
         }
 
-        static void Call(object o, string name) =>
-            o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(o, null);
+        static void Build(Action build)
+        {
+            foreach (var o in all.ToList()) Kill(o);
+            build();
+        }
+
+        internal static MethodInfo Method(object o, string name) =>
+            o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+
+        static void Call(object o, string name) => Method(o, name)?.Invoke(o, null);
 
         static void Kill(GameObject o)
         {
@@ -187,8 +191,7 @@ namespace UnityEngine
     {
         internal bool started;
 
-        public void Invoke(string methodName, float time) => Engine.invokes.Add((Engine.time + time, this,
-            GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)));
+        public void Invoke(string methodName, float time) => Engine.invokes.Add((Engine.time + time, this, Engine.Method(this, methodName)));
     }
 
     public class Animator : Component
