@@ -36,7 +36,7 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             time += deltaTime;
             keys = down;
-            tweens.RemoveAll(t => !t());
+            tweens.RemoveAll(t => !t()); // before the scripts: a tween made in a frame starts in the next
             var live = all.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().ToList();
             foreach (var b in live.Where(b => !b.started)) { b.started = true; Call(b, "Start"); }
             foreach (var b in live.Where(b => b)) Call(b, "Update");
