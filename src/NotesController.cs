@@ -133,8 +133,8 @@ public class NotesController : MonoBehaviour
         }
         
         float totalSeconds = introSeconds;
-        // Sums group lengths up to the current one; each unit of groupParaNum is 4 bars of 4
-        // beats, e.g. one unit at 120 BPM adds 8 seconds.
+        // Sums group lengths up to the current one; each unit of groupParaNum is one bar of 16
+        // sixteenth notes, e.g. one unit at 120 BPM adds 2 seconds.
         for (int i = 0; i <= group; i++)
         {
             totalSeconds += groupParaNum[i] * 4 * 4 * 60 / (4f * BPM);
