@@ -163,10 +163,10 @@ public class NotesController : MonoBehaviour
             if (count < hitTimelineArray[group].Length / 2 && timer >= targetTime){
                 Debug.Log("<color=red>" + hitTimelineArray[group][count] + " Launch!!! " + timer + "</color>");
                 GameObject childObject = Instantiate(dialogueBox, dialogueBoxTransform);
-                BubbleController tmp = childObject.GetComponent<BubbleController>();
-                bubbles.Add(tmp);
+                BubbleController bubble = childObject.GetComponent<BubbleController>();
+                bubbles.Add(bubble);
                 // Bubble speed grows with BPM relative to 110 and shrinks with longer groups.
-                tmp.PlayBubbleSpawnFloat(BPM/110.0f * 2/groupParaNum[group]);
+                bubble.PlayBubbleSpawnFloat(BPM/110.0f * 2/groupParaNum[group]);
 
                 frameAnimator.speed = BPM/110.0f;
                 frameAnimator.Play("BossFrame");
@@ -200,8 +200,8 @@ public class NotesController : MonoBehaviour
 
                         // Maps the hit note to the bubble launched at the same position in the
                         // first half.
-                        int tmp = count - hitTimelineArray[group].Length / 2;
-                        bubbles[tmp].GenerateMyMessage();
+                        int bubbleIndex = count - hitTimelineArray[group].Length / 2;
+                        bubbles[bubbleIndex].GenerateMyMessage();
                         count ++;
                 }
                 
@@ -223,9 +223,9 @@ public class NotesController : MonoBehaviour
             return;
         }
 
-        float tmpTotalSeconds = (perfectIntervals[group] - 1) * 60f / (4f * BPM);
+        float perfectSeconds = (perfectIntervals[group] - 1) * 60f / (4f * BPM);
         // The perfect sound plays once per group, only after all notes are judged without a miss.
-        if (count >= hitTimelineArray[group].Length && timer >= tmpTotalSeconds && isFullCombo == true){
+        if (count >= hitTimelineArray[group].Length && timer >= perfectSeconds && isFullCombo == true){
             
             audio.clip = perfectAudio;
             audio.Play();
