@@ -81,7 +81,7 @@ public class NotesController : MonoBehaviour
         // 生成随机预制体到指定位置
         GameObject obj = Instantiate(prefab, spawnPoint.position, Quaternion.identity);
 
-        SpriteRenderer sr = obj.gameObject.GetComponent<SpriteRenderer>();
+        SpriteRenderer sr = obj.GetComponent<SpriteRenderer>();
         sr.DOFade(0, 2f);
         Destroy(obj, 2f); // 预制体2秒后销毁
     }
